@@ -1,5 +1,3 @@
-using XXJsonLitJson;
-using PKTable;
 
 /// <summary>
 /// This holds a command and a URL pair.

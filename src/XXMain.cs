@@ -2,7 +2,6 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
 using System.Text;
-using BaseFramework;
 using System.Collections;
 using System.Collections.Generic;
 using System;

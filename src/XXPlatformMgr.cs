@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using Newtonsoft.Json;
 using System;
-using LuaInterface;
 using Newtonsoft.Json.Linq;
 
 class XXPlatformMgr
@@ -384,13 +383,12 @@ class XXPlatformMgr
         {
             beforeScreenShot();
         }
-        Texture2D tex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, true);
+        Texture2D tex = new Texture2D((int)w, (int)h, TextureFormat.RGB24, true);
         yield return new WaitForEndOfFrame();
         tex.ReadPixels(rect, 0, 0, true);
         // ReadPixels copies from the current render target, so it must run after
-        // WaitForEndOfFrame; before that the frame is not fully drawn. The texture is always full
-        // screen size, so the rect is written at the origin and any area outside it stays
-        // uninitialised.
+        // WaitForEndOfFrame; before that the frame is not fully drawn. The texture has the rect's
+        // size, and the rect is written at its origin.
         tex.Apply();
         if (afterScreenShot != null)
         {
@@ -500,9 +498,7 @@ class XXPlatformMgr
 
     private static string GetCurTime()
     {
-        // Parts are not zero-padded, so different times can give the same name; 1 Nov 11:05:03 and
-        // 11 Jan 1:50:03 in one year both give "...1111503".
-        return DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
+        return DateTime.Now.ToString("yyyyMMddHHmmss");
     }
 
 }

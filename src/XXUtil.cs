@@ -19,10 +19,8 @@ public class XXUtil
     /// </summary>
     public static long XX_Util_GetTimeStamp()
     {
-        // Convert.ToInt64 rounds the seconds to the nearest whole second rather than truncating
-        // them.
         System.TimeSpan ts = DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, 0);
-        return System.Convert.ToInt64(ts.TotalSeconds);       //1447205238
+        return (long)ts.TotalSeconds;       //1447205238
 
     }
 

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// XXMain adds this to GameManager when the update ends.
+/// </summary>
+public class SoundManager : MonoBehaviour
+{
+}
