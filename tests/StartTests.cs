@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using FairyGUI;
@@ -80,8 +81,8 @@ public class StartTests : Game
         byte[] keptProto = Zip("kept.pb", "");
         Write(Persistent + "/res/proto.unity3d", keptProto);
         Write(Persistent + "/res/lua.unity3d", Zip("GameMain.lua", "old"));
-        File.WriteAllText(cdn + "config.json", JsonConvert.SerializeObject(new System.Collections.Generic.Dictionary<string, string> {
-            ["default_font"] = "MyFont", ["proto.unity3d"] = XXUtil.Md5ByFile(Persistent + "/res/proto.unity3d") }));
+        File.WriteAllText(cdn + "config.json", JsonConvert.SerializeObject(new Dictionary<string, string> {
+            ["default_font"] = "MyFont", ["proto.unity3d"] = XXUtil.Md5ByFile(Persistent + "/res/proto.unity3d"), ["lua.unity3d"] = XXUtil.Md5ByFile(cdn + "lua.unity3d") }));
 
         StartAccepted("loadType=Remote", "resourceIP=file://" + cdn);
 
