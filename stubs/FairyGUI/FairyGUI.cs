@@ -272,7 +272,7 @@ namespace FairyGUI
             switch (element.Name.LocalName)
             {
                 case "text":
-                    obj = new GTextField { text = (string)element.Attribute("text") ?? "" };
+                    obj = new GTextField();
                     break;
                 case "loader":
                     obj = UIObjectFactory.NewLoader();

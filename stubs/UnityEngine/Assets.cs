@@ -25,8 +25,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public byte[] bytes;
-
-        public string text => Encoding.UTF8.GetString(bytes);
     }
 
     public enum TextureFormat { RGB24 }

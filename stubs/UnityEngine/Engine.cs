@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor, WindowsPlayer, WindowsEditor, IPhonePlayer, Android }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Log, Exception }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
@@ -111,15 +111,13 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component { }
-
     public class Coroutine { }
 
     public class WaitForEndOfFrame { }
 
     public class AsyncOperation { }
 
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         /// <summary>Runs the coroutine to its end at once, nested ones too.</summary>
         public Coroutine StartCoroutine(IEnumerator routine)
