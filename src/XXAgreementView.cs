@@ -94,6 +94,10 @@ public class XXAgreementView
         string mingzi = XXConst.AgreementName;
         string pathUrl = string.Format("https://agreement-cdn.example/agreement/{0}_{1}.txt", mingzi, txtType);
         XXDownload.DownloadFile(pathUrl, "", delegate (XXDownload.XXDownEnum result, byte[] _data) {
+            if (result == XXDownload.XXDownEnum.error)
+            {
+                return;
+            }
             // The text is decoded with the platform default encoding, not UTF-8.
             string text = System.Text.Encoding.Default.GetString(_data);
             label.text = text;

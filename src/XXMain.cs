@@ -9,6 +9,7 @@ using XLua;
 using LuaDLL = XLua.LuaDLL;
 using FairyGUI;
 using System.Net;
+using Newtonsoft.Json;
 
 public class XXMain : MonoBehaviour {
     
@@ -266,12 +267,22 @@ public class XXMain : MonoBehaviour {
             _path = "file:///" + _path;
         }
         XXDownload.DownloadFile(_path, "", delegate (XXDownload.XXDownEnum result, byte[] _data) {
+            // When the bundle can't be read, the fonts in Resources are used instead.
+            if (result == XXDownload.XXDownEnum.error)
+            {
+                LoadFont_Local();
+                return;
+            }
             AssetBundle bundle = AssetBundle.LoadFromMemory(_data);
             string[] fontNames = bundle.GetAllAssetNames();
 
             foreach (var a in fontNames)
             {
                 Font font = bundle.LoadAsset<Font>(a);
+                if (font.fontNames.Length <= 0)
+                {
+                    continue;
+                }
                 FontManager.RegisterFont(new DynamicFont(font.fontNames[0], font), font.name);
             }
             // The default font name comes from the server config key "default_font", not from a
@@ -408,7 +419,7 @@ public class XXMain : MonoBehaviour {
             request.ContentType= "application/json";
 
             string responseString =
-            "{ \"msgtype\": \"text\", \"text\": {\"content\":  \" " + text + " \"}}";
+            "{ \"msgtype\": \"text\", \"text\": {\"content\":  " + JsonConvert.ToString(" " + text + " ") + "}}";
 
             byte[] responseData = Encoding.UTF8.GetBytes(responseString);
             request.ContentLength = responseData.Length;
@@ -418,9 +429,10 @@ public class XXMain : MonoBehaviour {
             newStream.Close();
 
             //接受返回来的数据  
-            Stream stream = request.GetResponse().GetResponseStream();
+            using WebResponse response = request.GetResponse();
+            Stream stream = response.GetResponseStream();
             Encoding encode = Encoding.UTF8;
-            StreamReader reader = new StreamReader(stream, encode);
+            using StreamReader reader = new StreamReader(stream, encode);
             string html = reader.ReadToEnd();
 
         }
@@ -449,7 +461,7 @@ public class XXMain : MonoBehaviour {
         // The frame counter is drawn and updated only in test packages.
         if(pkgType == PkgType.正式)
             return;
-        GUIStyle _lblStyle = GUIStyle.none;
+        GUIStyle _lblStyle = new GUIStyle(GUIStyle.none);
         _lblStyle.fontSize = 30;
         _lblStyle.fontStyle = FontStyle.Bold;
         _lblStyle.alignment = TextAnchor.UpperLeft;

@@ -124,13 +124,15 @@ class XXPlatformMgr
 
     private static void ReqStoragePermissionCallback(string resultCode)
     {
-        // Only result "0" resumes the pending storage action; any other result leaves the callback
-        // set, and a later grant runs it again.
+        // Only result "0" runs the pending storage action, once; any other result keeps it for a
+        // later grant.
         if (resultCode == "0")
         {
             if (storagePermissionCallback != null)
             {
-                storagePermissionCallback();
+                DataCallback _callback = storagePermissionCallback;
+                storagePermissionCallback = null;
+                _callback();
             }
         }
     }
@@ -404,6 +406,8 @@ class XXPlatformMgr
         {
             callBack(byt, picData);
         }
+        UnityEngine.Object.Destroy(tex);
+        UnityEngine.Object.Destroy(TexScale);
     }
 
     //根据预期尺寸设置截图的尺寸
@@ -412,7 +416,6 @@ class XXPlatformMgr
         // Point filtering with Blit gives nearest-neighbour scaling without keeping aspect ratio,
         // so 1280x720 shrinks to a stretched 150x150.
         source.filterMode = FilterMode.Point;
-        // The temporary texture is not released here, so each call keeps one from the pool.
         RenderTexture rt = RenderTexture.GetTemporary(newWidth, newHeight);
         rt.filterMode = FilterMode.Point;
         //拷贝纹理
@@ -424,6 +427,7 @@ class XXPlatformMgr
         // The active target is cleared so later rendering does not draw into the temporary
         // texture.
         RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(rt);
         return nTex;
     }
 
@@ -454,13 +458,13 @@ class XXPlatformMgr
             Directory.CreateDirectory(path);
         }
         File.WriteAllBytes(path + "/" + name, byt);
-        string[] paths = { path };
+        string[] paths = { path + "/" + name };
         if (Application.platform == RuntimePlatform.Android)
         {
             if (isHarmonyOs == "true") {
                 SaveImageOnlyHarmonyOs(path + "/" + name);
             } else {
-            // The media scanner is given the folder so the gallery picks up the new image.
+            // The media scanner is given the written file so the gallery picks up the new image.
             ScanFile(paths);
             }
         }
@@ -485,7 +489,7 @@ class XXPlatformMgr
     {
         using (AndroidJavaClass PlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
         {
-            AndroidJavaObject jo = PlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaObject jo = PlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
 
             //创建ScanFile类
             using (AndroidJavaObject conn = new AndroidJavaObject("android.media.MediaScannerConnection", jo, null))

@@ -115,7 +115,7 @@ public class XXUtil
         if (XXConst.isLocal && XXConst.gameType == 1 && xxUrl.pkgPath.IndexOf("_SQ") == -1)
         {
             string _replacePath = xxUrl.pkgPath + "_SQ";
-            xxUrl.originUrl = xxUrl.originUrl.Replace(xxUrl.pkgPath, _replacePath);
+            xxUrl.originUrl = xxUrl.originUrl.Insert(xxUrl.originUrl.LastIndexOf("/"), "_SQ");
             xxUrl.pkgPath = _replacePath;
         }
         return xxUrl;
@@ -134,6 +134,10 @@ public class XXUtil
         }
         // "xx:" URLs are never treated as UI package URLs.
         if (_url.StartsWith("xx:"))
+        {
+            return false;
+        }
+        if (_url.LastIndexOf('/') == -1)
         {
             return false;
         }
@@ -166,7 +170,7 @@ public class XXUtil
     /// <returns></returns>
     public static string Md5ByFile(string file)
     {
-        FileStream fileStream = new FileStream(file, FileMode.Open);
+        using FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
         byte[] _md5Byte = new MD5CryptoServiceProvider().ComputeHash(fileStream);
         fileStream.Close();
         StringBuilder str = new StringBuilder();
@@ -267,7 +271,7 @@ public class XXUtil
             string _packName = path.Substring(0, path.IndexOf("/"));
             if (_packName.IndexOf("_SQ") == -1)
             {
-                return path.Replace(_packName, _packName + "_SQ");
+                return _packName + "_SQ" + path.Substring(_packName.Length);
             }
             else
             {
@@ -356,6 +360,7 @@ public class XXUtil
                     {
                         try
                         {
+                            Directory.CreateDirectory(Path.GetDirectoryName(_filePath));
                             using (FileStream _fs = File.Create(_filePath))
                             {
                                 byte[] _readByteBuffer = new byte[1024];

@@ -134,12 +134,15 @@ public class GameJobsTests : Game
         XXPlatformMgr.CaptureScreenshot("", "0|0|100|50");
         Environment.SetEnvironmentVariable("TZ", null);
         TimeZoneInfo.ClearCachedData();
+        string[] scanned = null;
+        AndroidJavaObject.answers["scanFile"] = args => scanned = (string[])args[1];
         XXPlatformMgr.CaptureScreenshot("full.png");
 
         string shot = Directory.GetFiles(root + "/Pictures/capture", "Screenshot_*").Single();
         Assert.Matches(@"Screenshot_\d{14}\.png$", shot);
         Assert.StartsWith("P5\n100 50\n", File.ReadAllText(shot));
         Assert.StartsWith("P5\n1280 720\n", File.ReadAllText(root + "/Pictures/capture/full.png"));
+        Assert.Equal(new[] { root + "/Pictures/capture/full.png" }, scanned);
     }
 
     [Fact]

@@ -64,7 +64,9 @@ public class StartTests : Game
         Assert.Empty(GRoot.inst.children);
 
         Application.Quit();
+        File.Delete(root + "/web/agreement-cdn.example/agreement/default_ProtectGuide.txt");
         Start("persistentDataPath=" + root + "/other");
+        Assert.DoesNotContain("Exception", Output);
         Send("click btn_back");
         Assert.Null(GameObject.Find("Main"));
     }
@@ -95,6 +97,13 @@ public class StartTests : Game
         Assert.Equal("kept.pb", XXConst.protoAB.GetAllAssetNames().Single());
         Assert.NotNull(XXConst.luaAB);
         Assert.Contains("LUA: bundle\tutil", Output);
+
+        Application.Quit();
+        File.Delete(cdn + "font.unity3d");
+        File.Delete(XXPath.resourcePath + "font.unity3d");
+        StartAccepted("loadType=Remote", "resourceIP=file://" + cdn);
+        Assert.Equal("simhei", UIConfig.defaultFont);
+        Assert.DoesNotContain("Exception", Output);
     }
 
     [Fact]

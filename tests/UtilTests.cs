@@ -130,8 +130,8 @@ public class UtilTests : Game
     [Fact]
     public void UnzipFiles_SkipsEntriesLeavingTheFolderAndExtractsTheRest()
     {
-        Assert.True(XXUtil.UnzipFiles(Zip("../evil.txt", "x", "dir/", "", "dir/ok.txt", "ok"), root + "/out"));
-        Assert.Equal("ok", File.ReadAllText(root + "/out/dir/ok.txt"));
+        Assert.True(XXUtil.UnzipFiles(Zip("../evil.txt", "x", "dir/", "", "dir/ok.txt", "ok", "sub/in.txt", "in"), root + "/out"));
+        Assert.Equal(("ok", "in"), (File.ReadAllText(root + "/out/dir/ok.txt"), File.ReadAllText(root + "/out/sub/in.txt")));
         Assert.False(File.Exists(root + "/evil.txt"));
         Assert.False(XXUtil.UnzipFiles(null, root + "/out"));
         Assert.False(XXUtil.UnzipFiles(new byte[] { 1, 2 }, root + "/out"));

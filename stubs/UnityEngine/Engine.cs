@@ -24,6 +24,8 @@ namespace UnityEngine
         public string name;
 
         public static void DontDestroyOnLoad(Object target) { }
+
+        public static void Destroy(Object obj) { }
     }
 
     public class GameObject : Object
@@ -274,7 +276,18 @@ namespace UnityEngine
         public TextAnchor alignment;
         public GUIStyleState normal = new GUIStyleState();
 
-        public static GUIStyle none => new GUIStyle();
+        /// <summary>One style shared by all its users, as in the engine.</summary>
+        public static GUIStyle none { get; } = new GUIStyle();
+
+        public GUIStyle() { }
+
+        public GUIStyle(GUIStyle other)
+        {
+            fontSize = other.fontSize;
+            fontStyle = other.fontStyle;
+            alignment = other.alignment;
+            normal = new GUIStyleState { textColor = other.normal.textColor };
+        }
     }
 
     public static class GUI
