@@ -91,8 +91,8 @@ public class XXAgreementView
     /// <param name="txtType"></param>
     private static void SetTipText(GTextField label,string txtType)
     {
-        string mingzi = XXConst.AgreementName;
-        string pathUrl = string.Format("https://agreement-cdn.example/agreement/{0}_{1}.txt", mingzi, txtType);
+        string agreementName = XXConst.AgreementName;
+        string pathUrl = string.Format("https://agreement-cdn.example/agreement/{0}_{1}.txt", agreementName, txtType);
         XXDownload.DownloadFile(pathUrl, "", delegate (XXDownload.XXDownEnum result, byte[] _data) {
             if (result == XXDownload.XXDownEnum.error)
             {

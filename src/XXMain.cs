@@ -216,7 +216,7 @@ public class XXMain : MonoBehaviour {
     /// </summary>
     public void LoadFont_Local()
     {
-        string[] array;
+        string[] _fontKeys;
         //本地文件路径 
         string _path = "Font/";
 
@@ -225,18 +225,18 @@ public class XXMain : MonoBehaviour {
 
         //默认字体名称
         string _fontName = "simhei";
-        string[] _ArrAssetAB = System.IO.Directory.GetFiles(Application.dataPath + "/Resources/" + _path, "*.ttf");
-        array = new string[_ArrAssetAB.Length];
-        for (int i = 0; i < _ArrAssetAB.Length; i++)
+        string[] _fontFiles = System.IO.Directory.GetFiles(Application.dataPath + "/Resources/" + _path, "*.ttf");
+        _fontKeys = new string[_fontFiles.Length];
+        for (int i = 0; i < _fontFiles.Length; i++)
         {
             // This strips the directory and the extension. For example, ".../Font_SQ/simhei.ttf"
             // becomes "simhei", which is the Resources.Load key under _path.
-            string a = _ArrAssetAB[i].Substring(0, _ArrAssetAB[i].LastIndexOf(".")).Substring(_ArrAssetAB[i].LastIndexOf("/") + 1);
-            array[i] = a;
+            string a = _fontFiles[i].Substring(0, _fontFiles[i].LastIndexOf(".")).Substring(_fontFiles[i].LastIndexOf("/") + 1);
+            _fontKeys[i] = a;
         }
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < _fontKeys.Length; i++)
         {
-            Font font = Resources.Load(_path + array[i], typeof(Font)) as Font;
+            Font font = Resources.Load(_path + _fontKeys[i], typeof(Font)) as Font;
             if (font != null)
             {
                 // Fonts that report no family name are skipped because fontNames[0] would not
@@ -274,9 +274,9 @@ public class XXMain : MonoBehaviour {
                 return;
             }
             AssetBundle bundle = AssetBundle.LoadFromMemory(_data);
-            string[] fontNames = bundle.GetAllAssetNames();
+            string[] assetNames = bundle.GetAllAssetNames();
 
-            foreach (var a in fontNames)
+            foreach (var a in assetNames)
             {
                 Font font = bundle.LoadAsset<Font>(a);
                 if (font.fontNames.Length <= 0)
@@ -418,14 +418,14 @@ public class XXMain : MonoBehaviour {
             request.Method= "POST";
             request.ContentType= "application/json";
 
-            string responseString =
+            string requestString =
             "{ \"msgtype\": \"text\", \"text\": {\"content\":  " + JsonConvert.ToString(" " + text + " ") + "}}";
 
-            byte[] responseData = Encoding.UTF8.GetBytes(responseString);
-            request.ContentLength = responseData.Length;
+            byte[] requestData = Encoding.UTF8.GetBytes(requestString);
+            request.ContentLength = requestData.Length;
             Stream newStream = request.GetRequestStream();
             //发送请求  
-            newStream.Write(responseData, 0, responseData.Length);
+            newStream.Write(requestData, 0, requestData.Length);
             newStream.Close();
 
             //接受返回来的数据  
@@ -512,8 +512,8 @@ public class XXMain : MonoBehaviour {
                 }
 
                 Debug.Log("解压读取文件->" + _data.Length);
-                bool _unFile = XXUtil.UnzipFiles(_data, XXPath.resourcePath);
-                Debug.Log("解压完成>> " + _unFile.ToString());
+                bool _unzipped = XXUtil.UnzipFiles(_data, XXPath.resourcePath);
+                Debug.Log("解压完成>> " + _unzipped.ToString());
                 _endCall();
             }, 2, false);
         }

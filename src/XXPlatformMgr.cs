@@ -254,13 +254,13 @@ class XXPlatformMgr
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-            string[] premissions = new string[]
+            string[] permissions = new string[]
             {
               "android.permission.READ_PHONE_STATE", //手机状态
               "android.permission.READ_EXTERNAL_STORAGE",//读写存储
               "android.permission.REQUEST_INSTALL_PACKAGES",//安卓11请求安装
             };
-            foreach (var p in premissions)
+            foreach (var p in permissions)
             {
                 if (!UnityEngine.Android.Permission.HasUserAuthorizedPermission(p))
                 {
@@ -290,12 +290,12 @@ class XXPlatformMgr
                     // bridge; 200 becomes -56 with the same bits.
                     mainTexData[i] = (sbyte)byt[i];
                 }
-                sbyte[] g_message_thumbData = new sbyte[thumbData.Length];
+                sbyte[] thumbTexData = new sbyte[thumbData.Length];
                 for (int i = 0; i < thumbData.Length; i++)
                 {
-                    g_message_thumbData[i] = (sbyte)thumbData[i];
+                    thumbTexData[i] = (sbyte)thumbData[i];
                 }
-                Unity_CallNative_ForShare(0, mainTexData, g_message_thumbData);
+                Unity_CallNative_ForShare(0, mainTexData, thumbTexData);
                 
             }else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
@@ -399,15 +399,15 @@ class XXPlatformMgr
         yield return tex;
         byte[] byt = tex.EncodeToJPG();
         // Thumbnail fixed at 150x150 and sent with the full JPG to the share target.
-        Texture2D TexScale = Texture2DResize(tex, 150, 150);
-        yield return TexScale;
-        var picData = TexScale.EncodeToJPG();
+        Texture2D texScale = Texture2DResize(tex, 150, 150);
+        yield return texScale;
+        var picData = texScale.EncodeToJPG();
         if (callBack != null)
         {
             callBack(byt, picData);
         }
         UnityEngine.Object.Destroy(tex);
-        UnityEngine.Object.Destroy(TexScale);
+        UnityEngine.Object.Destroy(texScale);
     }
 
     //根据预期尺寸设置截图的尺寸
