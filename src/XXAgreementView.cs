@@ -99,8 +99,7 @@ public class XXAgreementView
                 return;
             }
             // The text is decoded with the platform default encoding, not UTF-8.
-            string text = System.Text.Encoding.Default.GetString(_data);
-            label.text = text;
+            label.text = System.Text.Encoding.Default.GetString(_data);
         }, 100, true);
     }
 

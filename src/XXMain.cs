@@ -231,8 +231,7 @@ public class XXMain : MonoBehaviour {
         {
             // This strips the directory and the extension. For example, ".../Font_SQ/simhei.ttf"
             // becomes "simhei", which is the Resources.Load key under _path.
-            string a = _fontFiles[i].Substring(0, _fontFiles[i].LastIndexOf(".")).Substring(_fontFiles[i].LastIndexOf("/") + 1);
-            _fontKeys[i] = a;
+            _fontKeys[i] = _fontFiles[i].Substring(0, _fontFiles[i].LastIndexOf(".")).Substring(_fontFiles[i].LastIndexOf("/") + 1);
         }
         for (int i = 0; i < _fontKeys.Length; i++)
         {
@@ -246,11 +245,10 @@ public class XXMain : MonoBehaviour {
                     continue;
                 }
 
-                string name = font.fontNames[0];
                 FontManager.RegisterFont(new DynamicFont()
                 {
                     nativeFont = font,
-                    name = name,
+                    name = font.fontNames[0],
                 }, font.name);
             }
         }
@@ -396,7 +394,7 @@ public class XXMain : MonoBehaviour {
 
     public static void SendToDD(string _msg, string url)
     {
-        XXConst.mainMono.StartCoroutine(((XXMain)(XXConst.mainMono)).SendToDDIE(_msg, url));
+        XXConst.mainMono.StartCoroutine(((XXMain)XXConst.mainMono).SendToDDIE(_msg, url));
     }
 
     public IEnumerator SendToDDIE(string _msg, string url)
@@ -431,9 +429,8 @@ public class XXMain : MonoBehaviour {
             //接受返回来的数据  
             using WebResponse response = request.GetResponse();
             Stream stream = response.GetResponseStream();
-            Encoding encode = Encoding.UTF8;
-            using StreamReader reader = new StreamReader(stream, encode);
-            string html = reader.ReadToEnd();
+            using StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+            reader.ReadToEnd();
 
         }
         catch (Exception e)

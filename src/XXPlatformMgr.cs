@@ -74,7 +74,7 @@ class XXPlatformMgr
         {
             string jsonStr = "{\"cmd\": \"ReqPremission\", \"permission\": \"android.permission.READ_PHONE_STATE\", \"code\": \"101\"}";
 
-            string res = GetInstanceJava().CallStatic<string>("UnityCallAndroid", jsonStr);
+            GetInstanceJava().CallStatic<string>("UnityCallAndroid", jsonStr);
         }
     }
 
@@ -117,7 +117,7 @@ class XXPlatformMgr
         {
             string jsonStr = "{\"cmd\": \"ReqPremission\", \"permission\": \"android.permission.WRITE_EXTERNAL_STORAGE\", \"code\": \"102\"}";
 
-            string res = GetInstanceJava().CallStatic<string>("UnityCallAndroid", jsonStr);
+            GetInstanceJava().CallStatic<string>("UnityCallAndroid", jsonStr);
         }
 
     }
@@ -176,8 +176,7 @@ class XXPlatformMgr
         if (Application.platform == RuntimePlatform.Android)
         {
             Debug.Log("分享到微信场景: " +scene);
-            object[] parma1 = new object[] { scene, mainTexData, thumbData };
-            GetInstanceJava().CallStatic("UnityCallAndroidWXShare", parma1);
+            GetInstanceJava().CallStatic("UnityCallAndroidWXShare", new object[] { scene, mainTexData, thumbData });
         }
         else
         {

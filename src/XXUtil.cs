@@ -30,8 +30,7 @@ public class XXUtil
     /// <returns></returns>
     public static long GetTimeStampMS()
     {
-        DateTime nowTime = DateTime.Now;
-        nowTime = nowTime.ToUniversalTime();
+        DateTime nowTime = DateTime.Now.ToUniversalTime();
         // 621355968000000000 is the tick count of 1970-01-01 UTC. Ticks are 100 ns, so dividing by
         // 10000 gives milliseconds.
         return (nowTime.Ticks - 621355968000000000) / 10000;
@@ -95,8 +94,7 @@ public class XXUtil
     /// <returns></returns>
     public static XXUrl DecodeUrl(string url)
     {
-        XXUrl xxUrl;
-        xxUrl = new XXUrl();
+        XXUrl xxUrl = new XXUrl();
         // Invalid input returns an empty XXUrl with all fields unset.
         if (!CheckUrl(url))
         {
@@ -114,9 +112,8 @@ public class XXUtil
         //本地特殊路径(单机SQ临时使用，如果没需要可以清理掉，检测不存在就不会生效)
         if (XXConst.isLocal && XXConst.gameType == 1 && xxUrl.pkgPath.IndexOf("_SQ") == -1)
         {
-            string _replacePath = xxUrl.pkgPath + "_SQ";
             xxUrl.originUrl = xxUrl.originUrl.Insert(xxUrl.originUrl.LastIndexOf("/"), "_SQ");
-            xxUrl.pkgPath = _replacePath;
+            xxUrl.pkgPath += "_SQ";
         }
         return xxUrl;
     }
