@@ -19,8 +19,8 @@ public class XXAgreementView
 
     public static bool CheckAgreement()
     {
-        // For gameType 0 the agreement is never shown.
-        if (XXConst.gameType == 0)
+        // For this game type the agreement is never shown.
+        if (XXConst.gameType == (int)XXMain.GameType.魔力)
         {
             return true;
         }

@@ -31,9 +31,7 @@ public class XXUtil
     public static long GetTimeStampMS()
     {
         DateTime nowTime = DateTime.Now.ToUniversalTime();
-        // 621355968000000000 is the tick count of 1970-01-01 UTC. Ticks are 100 ns, so dividing by
-        // 10000 gives milliseconds.
-        return (nowTime.Ticks - 621355968000000000) / 10000;
+        return (nowTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
     }
 
     /// <summary>
@@ -110,7 +108,7 @@ public class XXUtil
 
         xxUrl.abName = url.Replace("/", "@").ToLower() + ".unity3d";
         //本地特殊路径(单机SQ临时使用，如果没需要可以清理掉，检测不存在就不会生效)
-        if (XXConst.isLocal && XXConst.gameType == 1 && xxUrl.pkgPath.IndexOf("_SQ") == -1)
+        if (XXConst.isLocal && XXConst.gameType == (int)XXMain.GameType.石器 && xxUrl.pkgPath.IndexOf("_SQ") == -1)
         {
             xxUrl.originUrl = xxUrl.originUrl.Insert(xxUrl.originUrl.LastIndexOf("/"), "_SQ");
             xxUrl.pkgPath += "_SQ";
@@ -261,7 +259,7 @@ public class XXUtil
     /// <returns></returns>
     public static string GetSpecialPath(string path)
     {
-        if (XXConst.isLocal && XXConst.gameType == 1)
+        if (XXConst.isLocal && XXConst.gameType == (int)XXMain.GameType.石器)
         {
             // The path is expected to contain "/", and the text before the first "/" is treated as
             // the package name.

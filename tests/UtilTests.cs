@@ -98,7 +98,7 @@ public class UtilTests : Game
     [Fact]
     public void Urls_AreDecodedWithTheSQFolderInLocalModeOnly()
     {
-        XXConst.gameType = 1;
+        XXConst.gameType = (int)XXMain.GameType.石器;
         XXConst.isLocal = false;
         XXUrl url = XXUtil.DecodeUrl("ui://UI/Bag/icon");
         Assert.Equal(("ui://UI/Bag/icon", "UI/Bag", "icon", "ui:@@ui@bag@icon.unity3d"), (url.originUrl, url.pkgPath, url.pkgName, url.abName));
